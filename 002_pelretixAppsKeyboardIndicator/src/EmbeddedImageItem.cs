@@ -1,0 +1,74 @@
+namespace pelretix.Apps.KeyboardIndicator
+{
+    using System;
+    using System.ComponentModel;
+    using System.Drawing;
+    using System.Reflection;
+    using System.Windows;
+    using System.Windows.Interop;
+    using System.Windows.Media.Imaging;
+
+    /// <summary>
+    /// Every image getter reloads the resource and builds a new bitmap, so repeated reads are not
+    /// cached.
+    /// </summary>
+    class EmbeddedImageItem : INotifyPropertyChanged
+    {
+        public EmbeddedImageSource EmbeddedImageSource { get; set; }
+
+        public BitmapSource EmbeddedLockedImage
+        {
+            get { return this.ToBitmapSource(this.GetEmbeddedImage(this.EmbeddedImageSource.LockedImage)); }
+        }
+
+        public BitmapSource EmbeddedUnlockedImage
+        {
+            get { return this.ToBitmapSource(this.GetEmbeddedImage(this.EmbeddedImageSource.UnlockedImage)); }
+        }
+
+        /// <summary>
+        /// Throws if the resource name is absent, because the stream is then null.
+        /// </summary>
+        private Bitmap GetEmbeddedImage(string resourceName)
+        {
+            using (var i = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName))
+            {
+                return (Bitmap)Image.FromStream(i);
+            }
+        }
+
+        /// <summary>
+        /// GetHbitmap creates a GDI handle that is not garbage collected; the finally block
+        /// releases it even when conversion throws.
+        /// </summary>
+        private BitmapSource ToBitmapSource(Bitmap bitmap)
+        {
+            var i = bitmap.GetHbitmap();
+            try
+            {
+                return Imaging.CreateBitmapSourceFromHBitmap(i, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            }
+            finally
+            {
+                pelretix.Libs.WinApi.Gdi32.DeleteObject(i);
+            }
+        }
+
+        #region INotifyPropertyChanged のメンバ
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected virtual void OnPropertyChanged(PropertyChangedEventArgs e)
+        {
+            if (PropertyChanged != null) PropertyChanged(this, e);
+        }
+
+        protected void OnPropertyChanged(string name)
+        {
+            if (PropertyChanged != null) PropertyChanged(this, new PropertyChangedEventArgs(name));
+        }
+
+        #endregion
+
+    }
+}
