@@ -6,7 +6,7 @@ using System.IO;
 using System.Configuration;
 using System.Xml.Serialization;
 using System.Windows;
-using mu.Libs.WinApi;
+using pelretix.Libs.WinApi;
 using pelretix.Apps.KeyboardIndicator.Properties;
 using System.Diagnostics;
 
@@ -45,7 +45,7 @@ namespace pelretix.Apps.KeyboardIndicator
         {
             //アセンブリに埋め込んだ規定設定プロパティ等を読み込む
             //TrayConfig
-            using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("mu.Apps.KeyboardIndicator.TrayConfig.xml"))
+            using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("pelretix.Apps.KeyboardIndicator.TrayConfig.xml"))
             {
                 // The embedded defaults must load before LoadTrayConfig, because a missing user
                 // file is filled from TrayConfig.DefaultTrayConfig.
@@ -54,7 +54,7 @@ namespace pelretix.Apps.KeyboardIndicator
             }
 
             //EmbeddedImageConfig
-            using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("mu.Apps.KeyboardIndicator.TrayConfig.xml"))
+            using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("pelretix.Apps.KeyboardIndicator.TrayConfig.xml"))
             {
                 // This reads the same embedded resource a second time, with a fresh stream,
                 // because the first deserializer has already used up its stream.
