@@ -70,7 +70,7 @@ namespace pelretix.Tests
 
             foreach (var displayString in LoadAsLangDoes().DisplayStringList)
             {
-                Assert.Empty(keys.Where(key => string.IsNullOrEmpty(displayString.Items.TryGetValue(key, out var text) ? text : null)));
+                Assert.All(keys, key => Assert.True(displayString.Items.TryGetValue(key, out var text) && text != "", displayString.Locale + ": " + key));
             }
         }
     }
