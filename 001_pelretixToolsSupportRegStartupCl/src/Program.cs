@@ -16,11 +16,13 @@ namespace pelretix.Tools.Support.RegStartupCleaner
                 // Hives that cannot be opened for writing throw and are skipped.
                 try
                 {
-                    RegistryKey userRun = Registry.Users.OpenSubKey($@"{userId}\SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
-                    if (userRun != null)
+                    using (RegistryKey userRun = Registry.Users.OpenSubKey($@"{userId}\SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true))
                     {
-                        // Passing false means a missing value is not an error.
-                        userRun.DeleteValue(dt, false);
+                        if (userRun != null)
+                        {
+                            // Passing false means a missing value is not an error.
+                            userRun.DeleteValue(dt, false);
+                        }
                     }
                 }
                 catch { }

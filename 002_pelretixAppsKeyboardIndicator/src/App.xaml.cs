@@ -34,10 +34,13 @@ namespace pelretix.Apps.KeyboardIndicator
                 try
                 {
                     // Any failure, such as the Run key being missing, counts as not registered.
-                    return Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", false)
-                        .GetValueNames()
-                        .Where(v => v == "Lanvotro Keyboard Indicator")
-                        .FirstOrDefault() != null;
+                    using (var regKey = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", false))
+                    {
+                        return regKey
+                            .GetValueNames()
+                            .Where(v => v == "Lanvotro Keyboard Indicator")
+                            .FirstOrDefault() != null;
+                    }
                 }
                 catch
                 {
@@ -46,19 +49,20 @@ namespace pelretix.Apps.KeyboardIndicator
             }
             set
             {
-                var regKey = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
-
-                if (value == true) //ONにする場合
+                using (var regKey = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true))
                 {
-                    // Stores the current executable path. If the exe is moved, the entry must be
-                    // written again.
-                    regKey.SetValue("Lanvotro Keyboard Indicator", System.Windows.Forms.Application.ExecutablePath, RegistryValueKind.String);
-                }
-                else //OFFにする場合
-                {
-                    // The false argument means a missing value is not an error, so turning startup
-                    // off twice is harmless.
-                    regKey.DeleteValue("Lanvotro Keyboard Indicator",false);
+                    if (value == true) //ONにする場合
+                    {
+                        // Stores the current executable path. If the exe is moved, the entry must be
+                        // written again.
+                        regKey.SetValue("Lanvotro Keyboard Indicator", System.Windows.Forms.Application.ExecutablePath, RegistryValueKind.String);
+                    }
+                    else //OFFにする場合
+                    {
+                        // The false argument means a missing value is not an error, so turning startup
+                        // off twice is harmless.
+                        regKey.DeleteValue("Lanvotro Keyboard Indicator",false);
+                    }
                 }
             }
         }

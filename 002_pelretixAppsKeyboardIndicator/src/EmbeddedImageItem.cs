@@ -32,14 +32,16 @@ namespace pelretix.Apps.KeyboardIndicator
         private Bitmap GetEmbeddedImage(string resourceName)
         {
             using (var i = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName))
+            using (var image = Image.FromStream(i))
             {
-                return (Bitmap)Image.FromStream(i);
+                // The image needs its stream, which closes on return, so a copy is returned.
+                return new Bitmap(image);
             }
         }
 
         /// <summary>
         /// GetHbitmap creates a GDI handle that is not garbage collected; the finally block
-        /// releases it even when conversion throws.
+        /// releases it, and disposes the bitmap, even when conversion throws.
         /// </summary>
         private BitmapSource ToBitmapSource(Bitmap bitmap)
         {
@@ -51,6 +53,7 @@ namespace pelretix.Apps.KeyboardIndicator
             finally
             {
                 pelretix.Libs.WinApi.Gdi32.DeleteObject(i);
+                bitmap.Dispose();
             }
         }
 

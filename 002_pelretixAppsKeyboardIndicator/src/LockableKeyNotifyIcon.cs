@@ -154,9 +154,12 @@ namespace pelretix.Apps.KeyboardIndicator
                     }
                 }
                 graphics.Dispose();
-                // The icon owns the HICON from GetHicon; the caller must dispose the icon it gets.
-                // The bitmap can go since the icon is a copy.
-                var icon = Icon.FromHandle(bitmap.GetHicon());
+                // Icon.FromHandle does not own the HICON from GetHicon, so the icon returned is an
+                // owned copy and the HICON is destroyed here; the caller must dispose the icon it
+                // gets. The bitmap can go since the icon is a copy.
+                var hIcon = bitmap.GetHicon();
+                var icon = (Icon)Icon.FromHandle(hIcon).Clone();
+                pelretix.Libs.WinApi.User32.DestroyIcon(hIcon);
                 bitmap.Dispose();
 
                 return icon;

@@ -174,10 +174,16 @@ namespace pelretix.Apps.KeyboardIndicator
                     switch (keyConfig.ImageSource)
                     {
                         case ImageSourceType.Embedded:
-                            g.DrawImage(GetEmbeddedImage(locked ? keyConfig.LockedImagePath : keyConfig.UnlockedImagePath), 0, 0, 16, 16);
+                            using (var image = GetEmbeddedImage(locked ? keyConfig.LockedImagePath : keyConfig.UnlockedImagePath))
+                            {
+                                g.DrawImage(image, 0, 0, 16, 16);
+                            }
                             break;
                         case ImageSourceType.File:
-                            g.DrawImage(GetFileImage(locked ? keyConfig.LockedImagePath : keyConfig.UnlockedImagePath), 0, 0, 16, 16);
+                            using (var image = GetFileImage(locked ? keyConfig.LockedImagePath : keyConfig.UnlockedImagePath))
+                            {
+                                g.DrawImage(image, 0, 0, 16, 16);
+                            }
                             break;
                     }
                 }
@@ -192,8 +198,10 @@ namespace pelretix.Apps.KeyboardIndicator
         private Drawing.Bitmap GetEmbeddedImage(string resourceName)
         {
             using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName))
+            using (Drawing.Image image = Drawing.Image.FromStream(stream))
             {
-                return (Drawing.Bitmap)Drawing.Image.FromStream(stream);
+                // The image needs its stream, which closes on return, so a copy is returned.
+                return new Drawing.Bitmap(image);
             }
         }
 
@@ -205,7 +213,7 @@ namespace pelretix.Apps.KeyboardIndicator
         private BitmapSource ToBitmapSource(Drawing.Bitmap bitmap)
         {
             // GetHbitmap creates a GDI object that the Bitmap does not own. The finally block
-            // frees it once WPF has built its BitmapSource from it.
+            // frees it once WPF has built its BitmapSource from it, and disposes the bitmap.
             IntPtr hBitmap = bitmap.GetHbitmap();
 
             try
@@ -217,6 +225,7 @@ namespace pelretix.Apps.KeyboardIndicator
             finally
             {
                 Gdi32.DeleteObject(hBitmap);
+                bitmap.Dispose();
             }
         }
 

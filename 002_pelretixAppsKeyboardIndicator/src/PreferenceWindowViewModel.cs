@@ -73,11 +73,10 @@ namespace pelretix.Apps.KeyboardIndicator
 
         public string Locale
         {
-            // Throws when the index is out of range, including -1 after Locale is set to a value
-            // not in the list.
+            // Throws when the index is out of range.
             get { return Lang.DisplayStringList.Select(i => i.Locale).ToArray()[this._localeNameIndex]; }
-            // IndexOf gives -1 for an unknown locale, and that value is stored as is.
-            set { this.LocaleNameIndex = Lang.DisplayStringList.Select(i => i.Locale).ToList().IndexOf(value); }
+            // An unknown locale selects the first entry, the one Lang falls back to for it.
+            set { this.LocaleNameIndex = Math.Max(0, Lang.DisplayStringList.Select(i => i.Locale).ToList().IndexOf(value)); }
         }
 
         /// <summary>

@@ -297,10 +297,11 @@ namespace pelretix.Apps.KeyboardIndicator
         private System.Drawing.Image GetEmbeddedImage(string resourceName)
         {
             using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName))
+            using (System.Drawing.Image image = System.Drawing.Image.FromStream(stream))
             {
                 // GDI+ needs its source stream to stay open for the life of the image. This stream
-                // is closed on return.
-                return System.Drawing.Image.FromStream(stream);
+                // is closed on return, so a copy that needs no stream is returned.
+                return new System.Drawing.Bitmap(image);
             }
         }
 
