@@ -10,7 +10,7 @@ namespace pelretix.Tools.Support.RegStartupCleaner
     {
         static void Main(string[] args)
         {
-            var dt = args[0];
+            var valueName = args[0];
             foreach (var userId in Registry.Users.GetSubKeyNames())
             {
                 // Hives that cannot be opened for writing throw and are skipped.
@@ -21,7 +21,7 @@ namespace pelretix.Tools.Support.RegStartupCleaner
                         if (userRun != null)
                         {
                             // Passing false means a missing value is not an error.
-                            userRun.DeleteValue(dt, false);
+                            userRun.DeleteValue(valueName, false);
                         }
                     }
                 }
