@@ -31,8 +31,8 @@ namespace pelretix.Apps.KeyboardIndicator
         /// </summary>
         private Bitmap GetEmbeddedImage(string resourceName)
         {
-            using (var i = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName))
-            using (var image = Image.FromStream(i))
+            using (var stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName))
+            using (var image = Image.FromStream(stream))
             {
                 // The image needs its stream, which closes on return, so a copy is returned.
                 return new Bitmap(image);
@@ -45,14 +45,14 @@ namespace pelretix.Apps.KeyboardIndicator
         /// </summary>
         private BitmapSource ToBitmapSource(Bitmap bitmap)
         {
-            var i = bitmap.GetHbitmap();
+            var hBitmap = bitmap.GetHbitmap();
             try
             {
-                return Imaging.CreateBitmapSourceFromHBitmap(i, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                return Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
             }
             finally
             {
-                pelretix.Libs.WinApi.Gdi32.DeleteObject(i);
+                pelretix.Libs.WinApi.Gdi32.DeleteObject(hBitmap);
                 bitmap.Dispose();
             }
         }

@@ -193,12 +193,12 @@ namespace pelretix.Apps.KeyboardIndicator
         {
             lock (this)
             {
-                var lastLockedKeys = LockableKeyConfig.CurrentLockedKeys;
-                if (lastLockedKeys != this._lastLockedKeys && this._lastLockedKeys != null)
+                var lockedKeys = LockableKeyConfig.CurrentLockedKeys;
+                if (lockedKeys != this._lastLockedKeys && this._lastLockedKeys != null)
                 {
                     if (this._keyStateChanged != null)
                     {
-                        var args = new LockableKeyEventArgs { LockedKeys = lastLockedKeys, LastLockedKeys = this._lastLockedKeys.Value };
+                        var args = new LockableKeyEventArgs { LockedKeys = lockedKeys, LastLockedKeys = this._lastLockedKeys.Value };
                         this._keyStateChanged(this, args);
                     }
 
@@ -215,7 +215,7 @@ namespace pelretix.Apps.KeyboardIndicator
                         this._notifyIcon.Icon = this.CurrentIcon;
                     }
                 }
-                this._lastLockedKeys = lastLockedKeys;
+                this._lastLockedKeys = lockedKeys;
             }
         }
 

@@ -204,13 +204,13 @@ namespace pelretix.Apps.KeyboardIndicator
                 try
                 {
                     //キー設定を追加する
-                    foreach (LockableKeyConfig cfg2 in cfg.LockableKeyConfigList)
+                    foreach (LockableKeyConfig keyConfig in cfg.LockableKeyConfigList)
                     {
                         System.Drawing.Bitmap lockedIcon = null;
                         System.Drawing.Bitmap unlockedIcon = null;
 
                         //イメージ画像の読み込み元が未対応なら
-                        if (cfg2.ImageSource != ImageSourceType.Embedded && cfg2.ImageSource != ImageSourceType.File)
+                        if (keyConfig.ImageSource != ImageSourceType.Embedded && keyConfig.ImageSource != ImageSourceType.File)
                         {
                             // A key with an unknown image source is skipped. The icon is still
                             // created with the keys that remain.
@@ -219,32 +219,32 @@ namespace pelretix.Apps.KeyboardIndicator
                         }
 
                         //ロック画像
-                        if (cfg2.ImageSource == ImageSourceType.Embedded)
+                        if (keyConfig.ImageSource == ImageSourceType.Embedded)
                         {
                             // For Embedded sources, the path is a manifest resource name. For File
                             // sources, it is a file-system path.
-                            lockedIcon = (System.Drawing.Bitmap)GetEmbeddedImage(cfg2.LockedImagePath);
+                            lockedIcon = (System.Drawing.Bitmap)GetEmbeddedImage(keyConfig.LockedImagePath);
                         }
                         else
                         {
-                            lockedIcon = new System.Drawing.Bitmap(cfg2.LockedImagePath);
+                            lockedIcon = new System.Drawing.Bitmap(keyConfig.LockedImagePath);
                         }
 
 
                         //アンロック画像
-                        if (cfg2.ImageSource == ImageSourceType.Embedded)
+                        if (keyConfig.ImageSource == ImageSourceType.Embedded)
                         {
                             //埋め込み画像
-                            unlockedIcon = (System.Drawing.Bitmap)GetEmbeddedImage(cfg2.UnlockedImagePath);
+                            unlockedIcon = (System.Drawing.Bitmap)GetEmbeddedImage(keyConfig.UnlockedImagePath);
                         }
                         else
                         {
-                            unlockedIcon = new System.Drawing.Bitmap(cfg2.UnlockedImagePath);
+                            unlockedIcon = new System.Drawing.Bitmap(keyConfig.UnlockedImagePath);
                         }
 
 
                         //追加
-                        theNotifyIcon.AddKeyIndicator(cfg2.Key, lockedIcon, unlockedIcon);
+                        theNotifyIcon.AddKeyIndicator(keyConfig.Key, lockedIcon, unlockedIcon);
                     }
                 }
                 catch (Exception ex)
