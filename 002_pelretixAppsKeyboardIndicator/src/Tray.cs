@@ -223,7 +223,7 @@ namespace pelretix.Apps.KeyboardIndicator
                         {
                             // For Embedded sources, the path is a manifest resource name. For File
                             // sources, it is a file-system path.
-                            lockedIcon = (System.Drawing.Bitmap)GetEmbeddedImage(keyConfig.LockedImagePath);
+                            lockedIcon = GetEmbeddedImage(keyConfig.LockedImagePath);
                         }
                         else
                         {
@@ -235,7 +235,7 @@ namespace pelretix.Apps.KeyboardIndicator
                         if (keyConfig.ImageSource == ImageSourceType.Embedded)
                         {
                             //埋め込み画像
-                            unlockedIcon = (System.Drawing.Bitmap)GetEmbeddedImage(keyConfig.UnlockedImagePath);
+                            unlockedIcon = GetEmbeddedImage(keyConfig.UnlockedImagePath);
                         }
                         else
                         {
@@ -247,7 +247,7 @@ namespace pelretix.Apps.KeyboardIndicator
                         theNotifyIcon.AddKeyIndicator(keyConfig.Key, lockedIcon, unlockedIcon);
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     // The half-built icon is disposed here, so its keys and images do not outlive
                     // the failure.
@@ -294,7 +294,7 @@ namespace pelretix.Apps.KeyboardIndicator
         }
 
         //埋め込みリソースからイメージ画像を取得する
-        private System.Drawing.Image GetEmbeddedImage(string resourceName)
+        private System.Drawing.Bitmap GetEmbeddedImage(string resourceName)
         {
             using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName))
             using (System.Drawing.Image image = System.Drawing.Image.FromStream(stream))
@@ -543,26 +543,26 @@ namespace pelretix.Apps.KeyboardIndicator
                         // CapsLock on) shows "CapsLock : ON".
                         string msg = null;
 
-                        if (((uint)e.LockedKeys & (uint)KeyFlags.NumLock)
-                            != ((uint)_lastLockedKeys & (uint)KeyFlags.NumLock))
+                        if ((e.LockedKeys & KeyFlags.NumLock)
+                            != (_lastLockedKeys & KeyFlags.NumLock))
                         {
                             msg = $"NumLock : {((e.LockedKeys & KeyFlags.NumLock) == KeyFlags.NumLock ? "ON" : "OFF")}";
                         }
 
-                        if (((uint)e.LockedKeys & (uint)KeyFlags.CapsLock)
-                            != ((uint)_lastLockedKeys & (uint)KeyFlags.CapsLock))
+                        if ((e.LockedKeys & KeyFlags.CapsLock)
+                            != (_lastLockedKeys & KeyFlags.CapsLock))
                         {
                             msg = $"CapsLock : {((e.LockedKeys & KeyFlags.CapsLock) == KeyFlags.CapsLock ? "ON" : "OFF")}";
                         }
 
-                        if (((uint)e.LockedKeys & (uint)KeyFlags.Scroll)
-                            != ((uint)_lastLockedKeys & (uint)KeyFlags.Scroll))
+                        if ((e.LockedKeys & KeyFlags.Scroll)
+                            != (_lastLockedKeys & KeyFlags.Scroll))
                         {
                             msg = $"Scroll : {((e.LockedKeys & KeyFlags.Scroll) == KeyFlags.Scroll ? "ON" : "OFF")}";
                         }
 
-                        if (((uint)e.LockedKeys & (uint)KeyFlags.Insert)
-                            != ((uint)_lastLockedKeys & (uint)KeyFlags.Insert))
+                        if ((e.LockedKeys & KeyFlags.Insert)
+                            != (_lastLockedKeys & KeyFlags.Insert))
                         {
                             msg = $"Insert : {((e.LockedKeys & KeyFlags.Insert) == KeyFlags.Insert ? "ON" : "OFF")}";
                         }
