@@ -339,20 +339,20 @@ namespace pelretix.Apps.KeyboardIndicator
                 case KeyFlags.NumLock:
                     // A press followed by a release. Without the KEYUP event, the system would see
                     // the key as held down.
-                    User32.keybd_event(0x90, 0x45, (UInt32)(User32.KEYEVENTF.EXTENDEDKEY), 0);
-                    User32.keybd_event(0x90, 0x45, (UInt32)(User32.KEYEVENTF.EXTENDEDKEY | User32.KEYEVENTF.KEYUP), 0);
+                    User32.keybd_event((byte)Keys.NumLock, 0x45, (UInt32)(User32.KEYEVENTF.EXTENDEDKEY), 0);
+                    User32.keybd_event((byte)Keys.NumLock, 0x45, (UInt32)(User32.KEYEVENTF.EXTENDEDKEY | User32.KEYEVENTF.KEYUP), 0);
                     break;
                 case KeyFlags.CapsLock:
-                    User32.keybd_event(0x14, 0x45, (UInt32)(User32.KEYEVENTF.EXTENDEDKEY), 0);
-                    User32.keybd_event(0x14, 0x45, (UInt32)(User32.KEYEVENTF.EXTENDEDKEY | User32.KEYEVENTF.KEYUP), 0);
+                    User32.keybd_event((byte)Keys.CapsLock, 0x45, (UInt32)(User32.KEYEVENTF.EXTENDEDKEY), 0);
+                    User32.keybd_event((byte)Keys.CapsLock, 0x45, (UInt32)(User32.KEYEVENTF.EXTENDEDKEY | User32.KEYEVENTF.KEYUP), 0);
                     break;
                 case KeyFlags.Scroll:
-                    User32.keybd_event(0x91, 0x45, (UInt32)(User32.KEYEVENTF.EXTENDEDKEY), 0);
-                    User32.keybd_event(0x91, 0x45, (UInt32)(User32.KEYEVENTF.EXTENDEDKEY | User32.KEYEVENTF.KEYUP), 0);
+                    User32.keybd_event((byte)Keys.Scroll, 0x45, (UInt32)(User32.KEYEVENTF.EXTENDEDKEY), 0);
+                    User32.keybd_event((byte)Keys.Scroll, 0x45, (UInt32)(User32.KEYEVENTF.EXTENDEDKEY | User32.KEYEVENTF.KEYUP), 0);
                     break;
                 case KeyFlags.Insert:
-                    User32.keybd_event(0x2d, 0x45, (UInt32)(User32.KEYEVENTF.EXTENDEDKEY), 0);
-                    User32.keybd_event(0x2d, 0x45, (UInt32)(User32.KEYEVENTF.EXTENDEDKEY | User32.KEYEVENTF.KEYUP), 0);
+                    User32.keybd_event((byte)Keys.Insert, 0x45, (UInt32)(User32.KEYEVENTF.EXTENDEDKEY), 0);
+                    User32.keybd_event((byte)Keys.Insert, 0x45, (UInt32)(User32.KEYEVENTF.EXTENDEDKEY | User32.KEYEVENTF.KEYUP), 0);
                     break;
             }
         }
